@@ -2262,7 +2262,7 @@ namespace WeldeMex.AutoMatchTestHarness
     
     private string GetExternalIpAddress()
     {
-      var baseAddress = "https://httpbin.org/ip";
+      var baseAddress = ConfigurationManager.AppSettings["ExternalIpServiceUri"] ?? "https://httpbin.org/ip";
       var http = new HttpClient()
       {
         BaseAddress = new Uri(baseAddress),
