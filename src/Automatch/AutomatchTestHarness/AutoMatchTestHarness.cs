@@ -1851,7 +1851,7 @@ namespace WeldeMex.AutoMatchTestHarness
       _lblSellerIdMatchStatsCurrent.Text = productId;
       _lblTotalProductsCount.Text = _totalProcessedProductCount.ToString();
     }
-    protected async void bwPollQueue_DoWork(object sender, DoWorkEventArgs e)
+    protected void bwPollQueue_DoWork(object sender, DoWorkEventArgs e)
     {
       _logger?.Info("Starting CAM iteration");
       try
@@ -1885,7 +1885,7 @@ namespace WeldeMex.AutoMatchTestHarness
           catch (Exception ex)
           {
             _logger?.Error($"Error querying the WCF service for a {{Prodcut, Seller}} pair: {ex.Message}", new { ex.Message, ex.StackTrace });
-            await Task.Delay(5000);            
+            Thread.Sleep(5000);            
           }
         }
 
@@ -2006,7 +2006,7 @@ namespace WeldeMex.AutoMatchTestHarness
             _queueEmpty = true;
           }
           _logger?.Info("CAM queue is empty. Sleeping 5s and trying again...");
-          await Task.Delay(5000);
+          Thread.Sleep(5000);
         }
         sw.Stop();
         productSellerPair = null;
