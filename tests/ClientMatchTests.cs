@@ -57,5 +57,23 @@ namespace AutoMatch.Tests
       var regional = finder.GetClientMatchRegionalSellerList(200, true, ClientSellerMatchOptions.AllClientSellers, 1, null, 0, 0, logger).Cast<DataRowView>();
       Assert.Equal(new[] { "10001", "90001" }, regional.Select(row => row["postalCode"].ToString()));
     }
+
+    [Fact]
+    public void TreeIdWithNoProductsSaysSoInTheAudit()
+    {
+      var started = System.DateTime.Now.AddSeconds(-1);
+      var form = Harness.Open();
+      Harness.Find<TabControl>(form, "_tcMatching").SelectedTab = Harness.Find<TabPage>(form, "_tpClientMatching");
+      Harness.Find<RadioButton>(form, "_rbSetOfProducts").Checked = true;
+      Harness.Find<RadioButton>(form, "_rbTreeId").Checked = true;
+      Harness.Find<TextBox>(form, "_tbTreeId").Text = "no-such-tree";
+      Harness.Find<RadioButton>(form, "_rbAllSellers").Checked = true;
+
+      Harness.Run(form);
+
+      var audit = new System.IO.DirectoryInfo("/tmp/automatch/").GetFiles("* - 0 Audit.html").Single(file => file.LastWriteTime >= started);
+      Assert.Contains("No Products To Match On - Check your settings!", System.IO.File.ReadAllText(audit.FullName));
+      form.Hide();
+    }
   }
 }

@@ -47,9 +47,9 @@ namespace WeldeMex.AutoMatchTestHarness
       // 
       // _lblProductName
       // 
+      this._lblProductName.AutoSize = true;
       this._lblProductName.Location = new System.Drawing.Point(12, 15);
       this._lblProductName.Name = "_lblProductName";
-      this._lblProductName.Size = new System.Drawing.Size(90, 13);
       this._lblProductName.Text = "Product Name:";
       // 
       // _tbProductName
@@ -61,9 +61,9 @@ namespace WeldeMex.AutoMatchTestHarness
       // 
       // _lblUpc
       // 
+      this._lblUpc.AutoSize = true;
       this._lblUpc.Location = new System.Drawing.Point(12, 41);
       this._lblUpc.Name = "_lblUpc";
-      this._lblUpc.Size = new System.Drawing.Size(90, 13);
       this._lblUpc.Text = "UPC:";
       // 
       // _tbUpc
@@ -75,9 +75,9 @@ namespace WeldeMex.AutoMatchTestHarness
       // 
       // _lblMpn
       // 
+      this._lblMpn.AutoSize = true;
       this._lblMpn.Location = new System.Drawing.Point(12, 67);
       this._lblMpn.Name = "_lblMpn";
-      this._lblMpn.Size = new System.Drawing.Size(90, 13);
       this._lblMpn.Text = "MPN:";
       // 
       // _tbMpn
@@ -98,9 +98,9 @@ namespace WeldeMex.AutoMatchTestHarness
       // 
       // _lblStatus
       // 
+      this._lblStatus.AutoSize = true;
       this._lblStatus.Location = new System.Drawing.Point(12, 97);
       this._lblStatus.Name = "_lblStatus";
-      this._lblStatus.Size = new System.Drawing.Size(310, 13);
       // 
       // ProductEdit
       // 
