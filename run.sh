@@ -6,7 +6,6 @@ set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$(pwd)
 RUNTIME=/tmp/automatch
-export DISPLAY=${DISPLAY:-:99}
 
 install_missing() {
   local missing=()
@@ -31,9 +30,13 @@ start_services() {
     nohup python3 stubs/webstub.py 8765 "$RUNTIME/metrics.txt" >"$RUNTIME/webstub.log" 2>&1 &
     until (echo >/dev/tcp/127.0.0.1/8765) 2>/dev/null; do sleep 0.2; done
   fi
-  if ! xdpyinfo >/dev/null 2>&1 && [ ! -e "/tmp/.X11-unix/X${DISPLAY#:}" ]; then
-    nohup Xvfb "$DISPLAY" -screen 0 1280x1024x24 >"$RUNTIME/xvfb.log" 2>&1 &
-    sleep 1
+  if [ -z "${DISPLAY:-}" ]; then
+    export DISPLAY=:99
+    if ! pgrep -f "Xvfb :99" >/dev/null; then
+      rm -f /tmp/.X99-lock /tmp/.X11-unix/X99
+      nohup Xvfb :99 -screen 0 1280x1024x24 >"$RUNTIME/xvfb.log" 2>&1 &
+      until [ -e /tmp/.X11-unix/X99 ]; do sleep 0.2; done
+    fi
   fi
 }
 
