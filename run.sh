@@ -20,9 +20,12 @@ install_missing() {
 
 start_services() {
   mkdir -p "$RUNTIME"
-  local cluster
-  cluster=$(pg_lsclusters -h | head -n 1 | awk '{print $1, $2}')
-  pg_ctlcluster $cluster start 2>/dev/null || true
+  local version cluster port status
+  read -r version cluster port status _ < <(pg_lsclusters -h | head -n 1)
+  if [ "$status" != online ]; then
+    rm -f "/var/run/postgresql/.s.PGSQL.$port.lock"
+    pg_ctlcluster "$version" "$cluster" start
+  fi
   until su postgres -c "psql -qtAc 'SELECT 1'" >/dev/null 2>&1; do sleep 1; done
   su postgres -c "psql -qtAc \"SELECT 1 FROM pg_roles WHERE rolname = 'automatch'\"" | grep -q 1 ||
     su postgres -c "psql -qc \"CREATE ROLE automatch LOGIN PASSWORD 'automatch'\""
