@@ -1,17 +1,20 @@
 #!/usr/bin/env bash
-# AutoMatch: installs what the machine lacks, starts PostgreSQL, the web stub and Xvfb, builds, then
+# AutoMatch: installs what the machine lacks, starts PostgreSQL, the web stub and Xvfb (with openbox), builds, then
 #   ./run.sh test    loads a fresh test database (automatch_test) and runs the tests under Mono
 #   ./run.sh start   loads the sample database (automatch) the first time and starts the harness under Mono
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$(pwd)
 RUNTIME=/tmp/automatch
+export FONTCONFIG_FILE="$ROOT/stubs/fonts.conf"
 
 install_missing() {
   local missing=()
   command -v mono >/dev/null && [ -e /usr/lib/mono/4.5/System.Windows.Forms.dll ] || missing+=(mono-complete)
   command -v Xvfb >/dev/null || missing+=(xvfb)
   command -v pg_ctlcluster >/dev/null || missing+=(postgresql)
+  [ -e /usr/share/fonts/truetype/liberation/LiberationSans-Regular.ttf ] || missing+=(fonts-liberation)
+  command -v openbox >/dev/null || missing+=(openbox)
   if [ ${#missing[@]} -gt 0 ]; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${missing[@]}" >/dev/null
@@ -39,6 +42,7 @@ start_services() {
       rm -f /tmp/.X99-lock /tmp/.X11-unix/X99
       nohup Xvfb :99 -screen 0 1280x1024x24 >"$RUNTIME/xvfb.log" 2>&1 &
       until [ -e /tmp/.X11-unix/X99 ]; do sleep 0.2; done
+      nohup openbox >"$RUNTIME/openbox.log" 2>&1 &
     fi
   fi
 }
