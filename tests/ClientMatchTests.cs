@@ -75,5 +75,22 @@ namespace AutoMatch.Tests
       Assert.Contains("No Products To Match On - Check your settings!", System.IO.File.ReadAllText(audit.FullName));
       form.Hide();
     }
+
+    [Fact]
+    public void NonNumericProductIdEndsTheRun()
+    {
+      var form = Harness.Open();
+      Harness.Find<TabControl>(form, "_tcMatching").SelectedTab = Harness.Find<TabPage>(form, "_tpClientMatching");
+      var clients = Harness.Find<ComboBox>(form, "_comboBoxClients");
+      Harness.PumpUntil(() => clients.Items.Count == 2);
+      Harness.Find<RadioButton>(form, "_rbProductId").Checked = true;
+      Harness.Find<TextBox>(form, "_tbClientProductId").Text = "abc";
+      Harness.Find<RadioButton>(form, "_rbAllSellers").Checked = true;
+
+      Harness.Run(form);
+
+      Assert.True(Harness.Find<Button>(form, "_btnProcess").Enabled);
+      form.Hide();
+    }
   }
 }

@@ -36,7 +36,7 @@ namespace AutoMatch.Tests
     [Fact]
     public void RegionalProductIsMatchedAtTheRegionalSellerOncePerPostalCode()
     {
-      Harness.Scalar("DELETE FROM product_match WHERE product_id = 200");
+      Harness.Scalar("DELETE FROM product_match WHERE product_id = 200; DELETE FROM automatch_product_seller_last_updated WHERE product_id = 200");
       var form = Harness.Open();
       Harness.Find<TextBox>(form, "_tbProductId").Text = "200";
 
@@ -47,14 +47,17 @@ namespace AutoMatch.Tests
       Assert.Equal("2", Harness.Find<Label>(form, "_lblMatchedCount").Text);
       Assert.Equal("5", Harness.Find<Label>(form, "_lblSellerIdMatchStatsCurrent").Text);
       Assert.Contains(Harness.Find<Label>(form, "_lblPostalCodeValue").Text, new[] { "10001", "90001" });
+      Assert.Equal("1:1:true,2:5:false,3:5:false", Harness.Scalar("SELECT string_agg(seller_id || ':' || result_code || ':' || (content_store_id > 0), ',' ORDER BY seller_id) FROM automatch_product_seller_last_updated WHERE product_id = 200"));
       form.Hide();
     }
 
-    [Fact]
-    public void UnknownProductEndsTheRunWithoutLogging()
+    [Theory]
+    [InlineData("999")]
+    [InlineData("abc")]
+    public void UnknownOrNonNumericProductEndsTheRunWithoutLogging(string productId)
     {
       var form = Harness.Open();
-      Harness.Find<TextBox>(form, "_tbProductId").Text = "999";
+      Harness.Find<TextBox>(form, "_tbProductId").Text = productId;
 
       Harness.Run(form);
 

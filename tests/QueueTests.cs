@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 using Xunit;
 
@@ -44,6 +45,39 @@ namespace AutoMatch.Tests
       Assert.Equal("1", Harness.Scalar("SELECT string_agg(seller_id::text, ',') FROM product_match WHERE product_id = 101"));
       Assert.Equal("1", Harness.Find<Label>(form, "_lblMatchedCount").Text);
       Assert.Equal("1", Harness.Find<Label>(form, "_lblFailedCount").Text);
+      form.Hide();
+    }
+
+    [Fact]
+    public void AQueuedPairThatCannotBeLoggedIsReported()
+    {
+      Harness.Scalar("DELETE FROM emergency_match_queue; INSERT INTO emergency_match_queue (product_id, seller_id) VALUES (999, 1)");
+      var form = OpenOnTab("_tpEmergencyMatching");
+
+      Harness.Run(form);
+
+      Assert.Equal("Error logging match", Harness.Find<Label>(form, "_lblQueueStatusMessage").Text);
+      form.Hide();
+    }
+
+    [Theory]
+    [InlineData("_tpEmergencyMatching")]
+    [InlineData("_tpAmazonRecheck")]
+    public void WithoutExitTheFormStaysResponsiveWhileItWaitsForTheNextRun(string tabPage)
+    {
+      Harness.Scalar("DELETE FROM emergency_match_queue; DELETE FROM amazon_recheck_queue");
+      var form = OpenOnTab(tabPage);
+      Harness.Find<CheckBox>(form, "_cbExit").Checked = false;
+      var formThread = System.Threading.Thread.CurrentThread;
+      var started = DateTime.Now;
+
+      using (new System.Threading.Timer(_ => formThread.Interrupt(), null, 30000, System.Threading.Timeout.Infinite))
+      {
+        Harness.Run(form);
+      }
+
+      Assert.True(DateTime.Now < started.AddSeconds(30), "the window froze after the run");
+      Assert.Equal("Sleeping for 2 hours", Harness.Find<Label>(form, "_lblTotalInQueueCount").Text);
       form.Hide();
     }
   }

@@ -1473,6 +1473,10 @@ namespace WeldeMex.AutoMatchTestHarness
 
     private void comboBoxWidgetTags_SelectedIndexChanged(object sender, EventArgs e)
     {
+      if (_comboBoxWidgetsForTagSellers.SelectedValue == null)
+      {
+        return;
+      }
       DataTable dt = _dbHelper.GetWidgetTagsByClient(_comboBoxWidgetsForTagSellers.SelectedValue.ToString());
       _comboBoxTags.DataSource = dt;
     }
@@ -1664,7 +1668,9 @@ namespace WeldeMex.AutoMatchTestHarness
 
     protected void bwProductMatch_RunWorkCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
-      var sellersTotal = (double)e.Result;
+      var res = e.Result as Tuple<string, double>;
+      _lblQueueStatusMessage.Text = res?.Item1;
+      var sellersTotal = res?.Item2 ?? (e.Result as double? ?? 0);
       FlashWindow.Flash(this);
       _btnProcess.Enabled = true;
       UseWaitCursor = false;
@@ -1828,7 +1834,7 @@ namespace WeldeMex.AutoMatchTestHarness
 
     protected void bwClientMatch_RunWorkCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
-      var sellersTotal = (double)e.Result;
+      var sellersTotal = e.Result as double? ?? 0;
       Application.DoEvents();
       FlashWindow.Flash(this);
       _btnProcess.Enabled = true;
@@ -2115,15 +2121,17 @@ namespace WeldeMex.AutoMatchTestHarness
       _lblSellerIdMatchStatsCurrent.Text = values.Item2.ToString();
     }
 
-    private void bwEmergencyMatch_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+    private async void bwEmergencyMatch_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
-      var sellersTotal = (double)e.Result;
+      var res = e.Result as Tuple<string, double>;
+      _lblQueueStatusMessage.Text = res?.Item1;
+      var sellersTotal = res?.Item2 ?? (e.Result as double? ?? 0);
       _lblElapsed.Text = string.Format("{0} seconds", Math.Round(sellersTotal, 2));
       
       if (!_cbExit.Checked)
       {
         _lblTotalInQueueCount.Text = "Sleeping for 2 hours";
-        Thread.Sleep(7200000);
+        await Task.Delay(7200000);
         _bwEmergencyMatch.RunWorkerAsync();
       }
       
@@ -2218,15 +2226,17 @@ namespace WeldeMex.AutoMatchTestHarness
       _lblSellerIdMatchStatsCurrent.Text = values.Item2.ToString();
     }
 
-    private void bwAmazonRecheck_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+    private async void bwAmazonRecheck_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
-      var sellersTotal = (double)e.Result;
+      var res = e.Result as Tuple<string, double>;
+      _lblQueueStatusMessage.Text = res?.Item1;
+      var sellersTotal = res?.Item2 ?? (e.Result as double? ?? 0);
       _lblElapsed.Text = string.Format("{0} seconds", Math.Round(sellersTotal, 2));
       
       if (!_cbExit.Checked)
       {
         _lblTotalInQueueCount.Text = "Sleeping for 2 hours";
-        Thread.Sleep(7200000);
+        await Task.Delay(7200000);
         _bwAmazonRecheck.RunWorkerAsync();
       }
     }
@@ -2575,13 +2585,13 @@ namespace WeldeMex.AutoMatchTestHarness
           }
           if (contentStoreId <= 0)
           {
-            _logger?.Error($"ProcessMatchNonRegionalSellers method: UpdateProductLastMatchBySeller with the values as in metadata", new { pID = _productId.ToString(), sellerID = setSellerId.ToString(), contentStoreID = contentStoreId.ToString() }, new { _productId, setSellerId, contentStoreId, _processId, _externalIp, batchId, DateTime.Now });
+            _logger?.Error($"ProcessMatchNonRegionalSellers method: UpdateProductLastMatchBySeller with the values as in metadata", new { pID = _productId.ToString(), sellerID = sellerId.ToString(), contentStoreID = contentStoreId.ToString() }, new { _productId, sellerId, contentStoreId, _processId, _externalIp, batchId, DateTime.Now });
           }
           else
           {
-            _logger?.Info($"ProcessMatchNonRegionalSellers method: UpdateProductLastMatchBySeller with the values as in metadata", new { pID = _productId.ToString(), sellerID = setSellerId.ToString(), contentStoreID = contentStoreId.ToString() }, new { _productId, setSellerId, contentStoreId, _processId, _externalIp, batchId, DateTime.Now });
+            _logger?.Info($"ProcessMatchNonRegionalSellers method: UpdateProductLastMatchBySeller with the values as in metadata", new { pID = _productId.ToString(), sellerID = sellerId.ToString(), contentStoreID = contentStoreId.ToString() }, new { _productId, sellerId, contentStoreId, _processId, _externalIp, batchId, DateTime.Now });
           }
-          _dbHelper.UpdateProductLastMatchBySeller(_productId, setSellerId, contentStoreId, _processId, _externalIp, batchId, logger);
+          _dbHelper.UpdateProductLastMatchBySeller(_productId, sellerId, contentStoreId, _processId, _externalIp, batchId, results);
         });
       }
       else
