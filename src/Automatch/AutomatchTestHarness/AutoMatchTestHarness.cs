@@ -1188,6 +1188,10 @@ namespace WeldeMex.AutoMatchTestHarness
       {
         _logger?.Error($"AutomatchTestHarness Constructor Exception: {ex.ToString()} ; Message : {ex.Message}");
         MessageBox.Show(ex.Message);
+        if (_dbHelper == null || MatchFinder == null)
+        {
+          Environment.Exit(-1);
+        }
       }
       Show();
     }
@@ -2046,6 +2050,7 @@ namespace WeldeMex.AutoMatchTestHarness
       try
       {
         int productsToProcess = MatchFinder.GetEmergencyMatchQueueCount();
+        _currentProductMatchCount = 0;
         _bwEmergencyMatch.ReportProgress(0, new Tuple<int, int>(productsToProcess, 0));
         Tuple<int, int, int> queuedProduct;
         do
@@ -2080,8 +2085,9 @@ namespace WeldeMex.AutoMatchTestHarness
                   _logger?.Info($"Match not found for product {_productId} at seller {dvSellerCheck[0]}");
                   _failedCount++;
                 }
-                int progressPercentage = _currentProductMatchCount++ * 100 / productsToProcess;
-                _bwEmergencyMatch.ReportProgress(progressPercentage, new Tuple<int, int>(productsToProcess--, sellerId));
+                productsToProcess = Math.Max(productsToProcess, ++_currentProductMatchCount);
+                int progressPercentage = _currentProductMatchCount * 100 / productsToProcess;
+                _bwEmergencyMatch.ReportProgress(progressPercentage, new Tuple<int, int>(productsToProcess - _currentProductMatchCount + 1, sellerId));
               }
               catch (Exception ex)
               {
@@ -2143,6 +2149,7 @@ namespace WeldeMex.AutoMatchTestHarness
       try
       {
         int productsToProcess = productsToProcess = MatchFinder.GetAmazonRecheckMatchQueueCount();
+        _currentProductMatchCount = 0;
         _bwAmazonRecheck.ReportProgress(0, new Tuple<int, int>(productsToProcess, 0));
         Tuple<long, int, int> sellerPair;
         do
@@ -2178,8 +2185,9 @@ namespace WeldeMex.AutoMatchTestHarness
                   _logger?.Info($"Match not found for product {_productId} at seller {dvSellerCheck[0]}");
                   _failedCount++;
                 }
-                int progressPercentage = _currentProductMatchCount++ * 100 / productsToProcess;
-                _bwAmazonRecheck.ReportProgress(progressPercentage, new Tuple<int, int>(productsToProcess--, sellerId));
+                productsToProcess = Math.Max(productsToProcess, ++_currentProductMatchCount);
+                int progressPercentage = _currentProductMatchCount * 100 / productsToProcess;
+                _bwAmazonRecheck.ReportProgress(progressPercentage, new Tuple<int, int>(productsToProcess - _currentProductMatchCount + 1, sellerId));
               }
               catch (Exception ex)
               {
@@ -2325,6 +2333,7 @@ namespace WeldeMex.AutoMatchTestHarness
     private void CheckInstanceOnline()
     {
       string ipAddress;
+      _internetAccessFailureCount = 0;
       do
       {
         using (var service = SelveRiaServiceFactory.Create(false))
@@ -2480,7 +2489,7 @@ namespace WeldeMex.AutoMatchTestHarness
 
             #region ProductMatchTimeOutDelaySeconds
             int seconds = 0;
-            int.TryParse(null, out seconds);
+            int.TryParse(configDetails.TimeBetweenCallInSeconds, out seconds);
 
             TimeSpan time = TimeSpan.FromSeconds(seconds);
             int waitTimeBetweenRequest = Convert.ToInt32(time.TotalMilliseconds);
@@ -2499,15 +2508,15 @@ namespace WeldeMex.AutoMatchTestHarness
               famReportUpdate.success = false;
             }
             famReportUpdate.debugHTML = results.ToString();
-            if (int.TryParse(Regex.Match(logger.ToString(), @"ProductMatchID: <font size=""3"" color=""RoyalBlue"" face=""Cambria""><b>(?<result>\d+)", RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups["result"].Value, out int productMatchID))
+            if (int.TryParse(Regex.Match(results.ToString(), @"ProductMatchID: <font size=""3"" color=""RoyalBlue"" face=""Cambria""><b>(?<result>\d+)", RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups["result"].Value, out int productMatchID))
             {
               famReportUpdate.productMatchID = productMatchID;
             }
-            if (int.TryParse(Regex.Match(logger.ToString(), @"_matchpoints: <font size=""3"" color=""RoyalBlue"" face=""Cambria""><b>(?<result>\d+)", RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups["result"].Value, out int matchPoints))
+            if (int.TryParse(Regex.Match(results.ToString(), @"_matchpoints: <font size=""3"" color=""RoyalBlue"" face=""Cambria""><b>(?<result>\d+)", RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups["result"].Value, out int matchPoints))
             {
               famReportUpdate.matchPoints = matchPoints;
             }                        
-            famReportUpdate.errorMessageID = GetErrorMessageId(logger.ToString());
+            famReportUpdate.errorMessageID = GetErrorMessageId(results.ToString());
             int progressPercentage = Interlocked.Increment(ref _currentSellerCount) * 100 / _totalSellersCount;
             _bwClientMatch.ReportProgress(progressPercentage, new Tuple<string, string>(sellerId.ToString(), string.Empty));
             _unprocessedSellers.TryRemove(sellerId, out int _);
@@ -2704,11 +2713,16 @@ namespace WeldeMex.AutoMatchTestHarness
             int progressPercentage = Interlocked.Increment(ref _currentSellerCount) * 100 / _totalSellersCount;
             bw.ReportProgress(progressPercentage, new Tuple<string, string>(sellerId.ToString(), postalCode));
 
-            _unprocessedSellerPostalCodes.TryGetValue(sellerId, out List<string> postalCodes);
-            postalCodes.Remove(postalCode);
-            if (postalCodes.Count == 0)
+            if (_unprocessedSellerPostalCodes.TryGetValue(sellerId, out List<string> postalCodes))
             {
-              _unprocessedSellerPostalCodes.TryRemove(sellerId, out postalCodes);
+              lock (postalCodes)
+              {
+                postalCodes.Remove(postalCode);
+                if (postalCodes.Count == 0)
+                {
+                  _unprocessedSellerPostalCodes.TryRemove(sellerId, out _);
+                }
+              }
             }
           }
           catch (Exception ex)
@@ -2768,11 +2782,16 @@ namespace WeldeMex.AutoMatchTestHarness
              int progressPercentage = Interlocked.Increment(ref _currentSellerCount) * 100 / _totalSellersCount;
              _bwClientMatch.ReportProgress(progressPercentage, new Tuple<string, string>(sellerId.ToString(), postalCode));
 
-             _unprocessedSellerPostalCodes.TryGetValue(sellerId, out List<string> postalCodes);
-             postalCodes.Remove(postalCode);
-             if (postalCodes.Count == 0)
+             if (_unprocessedSellerPostalCodes.TryGetValue(sellerId, out List<string> postalCodes))
              {
-               _unprocessedSellerPostalCodes.TryRemove(sellerId, out postalCodes);
+               lock (postalCodes)
+               {
+                 postalCodes.Remove(postalCode);
+                 if (postalCodes.Count == 0)
+                 {
+                   _unprocessedSellerPostalCodes.TryRemove(sellerId, out _);
+                 }
+               }
              }
            }
            catch (Exception ex)
