@@ -1166,12 +1166,12 @@ namespace WeldeMex.AutoMatchTestHarness
         _dbHelper = new MatchDBHelper(connection);
         _myKey = new Guid(ConfigurationManager.AppSettings["myKey"]);
         _version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-        var MetricsClientOptions = new MetricsClientOptions
+        var metricsClientOptions = new MetricsClientOptions
         {
           ServerBaseAddress = new Uri(_telegrafUri),
           Database = InfluxDbName
         };
-        _metrics = new TelegrafClient(MetricsClientOptions);
+        _metrics = new TelegrafClient(metricsClientOptions);
         MatchFinder = new MatchFinder(connection, _metrics);
         _internetAccessFailureCount = 0;
         _isClientInstance = SafeCast.GetDBValue(ConfigurationManager.AppSettings["isClientInstance"], false);
@@ -1358,8 +1358,8 @@ namespace WeldeMex.AutoMatchTestHarness
       {
         int productId = 0;
         int.TryParse(_tbProductId.Text.Trim(), out productId);
-        ProductEdit pe = new ProductEdit(productId);
-        pe.Show();
+        ProductEdit productEdit = new ProductEdit(productId);
+        productEdit.Show();
       }
     }
 
@@ -1501,25 +1501,25 @@ namespace WeldeMex.AutoMatchTestHarness
 
     private void comboBoxClients_SelectedIndexChanged(object sender, EventArgs e)
     {
-      string dummyDisplayMember = _comboBoxProductTags.DisplayMember;
+      string displayMember = _comboBoxProductTags.DisplayMember;
       _comboBoxProductTags.DataSource = null;
-      _comboBoxProductTags.DisplayMember = dummyDisplayMember;
+      _comboBoxProductTags.DisplayMember = displayMember;
 
-      dummyDisplayMember = _comboBoxWidgets.DisplayMember;
+      displayMember = _comboBoxWidgets.DisplayMember;
       _comboBoxWidgets.DataSource = null;
-      _comboBoxWidgets.DisplayMember = dummyDisplayMember;
+      _comboBoxWidgets.DisplayMember = displayMember;
 
-      dummyDisplayMember = _comboBoxWidgetsForTagSellers.DisplayMember;
+      displayMember = _comboBoxWidgetsForTagSellers.DisplayMember;
       _comboBoxWidgetsForTagSellers.DataSource = null;
-      _comboBoxWidgetsForTagSellers.DisplayMember = dummyDisplayMember;
+      _comboBoxWidgetsForTagSellers.DisplayMember = displayMember;
 
-      dummyDisplayMember = _comboBoxTags.DisplayMember;
+      displayMember = _comboBoxTags.DisplayMember;
       _comboBoxTags.DataSource = null;
-      _comboBoxTags.DisplayMember = dummyDisplayMember;
+      _comboBoxTags.DisplayMember = displayMember;
 
-      dummyDisplayMember = _comboBoxClientSellers.DisplayMember;
+      displayMember = _comboBoxClientSellers.DisplayMember;
       _comboBoxClientSellers.DataSource = null;
-      _comboBoxClientSellers.DisplayMember = dummyDisplayMember;      
+      _comboBoxClientSellers.DisplayMember = displayMember;      
     }
 
     private void anyTextBox_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
@@ -1548,12 +1548,12 @@ namespace WeldeMex.AutoMatchTestHarness
 
     private void btnShowUnprocessed_Click(object sender, EventArgs e)
     {
-      UnprocessedSellers u = new UnprocessedSellers
+      UnprocessedSellers unprocessedSellers = new UnprocessedSellers
       {
         UnprocessedSellersList = _unprocessedSellers.Keys.ToList(),
         StartPosition = FormStartPosition.CenterParent
       };
-      u.ShowDialog();
+      unprocessedSellers.ShowDialog();
     }
 
     #region Backgroundworker Event Handlers
@@ -1674,11 +1674,11 @@ namespace WeldeMex.AutoMatchTestHarness
     {
       var res = e.Result as Tuple<string, double>;
       _lblQueueStatusMessage.Text = res?.Item1;
-      var sellersTotal = res?.Item2 ?? (e.Result as double? ?? 0);
+      var elapsedSeconds = res?.Item2 ?? (e.Result as double? ?? 0);
       FlashWindow.Flash(this);
       _btnProcess.Enabled = true;
       UseWaitCursor = false;
-      _lblElapsed.Text = string.Format("{0} seconds", Math.Round(sellersTotal, 2));
+      _lblElapsed.Text = string.Format("{0} seconds", Math.Round(elapsedSeconds, 2));
     }
 
     #endregion
@@ -1838,12 +1838,12 @@ namespace WeldeMex.AutoMatchTestHarness
 
     protected void bwClientMatch_RunWorkCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
-      var sellersTotal = e.Result as double? ?? 0;
+      var elapsedSeconds = e.Result as double? ?? 0;
       Application.DoEvents();
       FlashWindow.Flash(this);
       _btnProcess.Enabled = true;
       UseWaitCursor = false;
-      _lblElapsed.Text = string.Format("{0} seconds", Math.Round(sellersTotal, 2));
+      _lblElapsed.Text = string.Format("{0} seconds", Math.Round(elapsedSeconds, 2));
     }
 
     #endregion
@@ -2003,9 +2003,9 @@ namespace WeldeMex.AutoMatchTestHarness
           }
           catch (Exception ex)
           {
-            var _productId = productSellerPair?.ProductId ?? 0;
-            var _sellerID = productSellerPair?.SellerId ?? 0;
-            _logger?.Error($"Unspecified CAM error occured processing {{{_productId},{_sellerID}}}: {ex.Message}", new { ex.Message, ex.StackTrace });
+            var productId = productSellerPair?.ProductId ?? 0;
+            var sellerId = productSellerPair?.SellerId ?? 0;
+            _logger?.Error($"Unspecified CAM error occured processing {{{productId},{sellerId}}}: {ex.Message}", new { ex.Message, ex.StackTrace });
             Console.WriteLine(ex.Message);
           }
         }
@@ -2131,8 +2131,8 @@ namespace WeldeMex.AutoMatchTestHarness
     {
       var res = e.Result as Tuple<string, double>;
       _lblQueueStatusMessage.Text = res?.Item1;
-      var sellersTotal = res?.Item2 ?? (e.Result as double? ?? 0);
-      _lblElapsed.Text = string.Format("{0} seconds", Math.Round(sellersTotal, 2));
+      var elapsedSeconds = res?.Item2 ?? (e.Result as double? ?? 0);
+      _lblElapsed.Text = string.Format("{0} seconds", Math.Round(elapsedSeconds, 2));
       
       if (!_cbExit.Checked)
       {
@@ -2238,8 +2238,8 @@ namespace WeldeMex.AutoMatchTestHarness
     {
       var res = e.Result as Tuple<string, double>;
       _lblQueueStatusMessage.Text = res?.Item1;
-      var sellersTotal = res?.Item2 ?? (e.Result as double? ?? 0);
-      _lblElapsed.Text = string.Format("{0} seconds", Math.Round(sellersTotal, 2));
+      var elapsedSeconds = res?.Item2 ?? (e.Result as double? ?? 0);
+      _lblElapsed.Text = string.Format("{0} seconds", Math.Round(elapsedSeconds, 2));
       
       if (!_cbExit.Checked)
       {
@@ -2293,8 +2293,8 @@ namespace WeldeMex.AutoMatchTestHarness
       if (response.IsSuccessStatusCode)
       {
         var dataObjects = response.Content.ReadAsStringAsync();
-        var IpResult = JsonConvert.DeserializeObject<OriginJsonResult>(dataObjects.Result);
-        return IpResult.Origin;
+        var ipResult = JsonConvert.DeserializeObject<OriginJsonResult>(dataObjects.Result);
+        return ipResult.Origin;
       }
 
       Console.WriteLine("{0} ({1})", (int)response.StatusCode, response.ReasonPhrase);
@@ -2535,9 +2535,9 @@ namespace WeldeMex.AutoMatchTestHarness
       }
     }
 
-    private int GetErrorMessageId(string v)
+    private int GetErrorMessageId(string resultsHtml)
     {
-      var errorMessage = Regex.Match(v, @"", RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups["result"].Value;
+      var errorMessage = Regex.Match(resultsHtml, @"", RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups["result"].Value;
       switch (errorMessage)
       {
         case "":
