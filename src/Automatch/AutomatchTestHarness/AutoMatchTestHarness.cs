@@ -714,7 +714,7 @@ namespace WeldeMex.AutoMatchTestHarness
       this._comboBoxWidgetsForTagSellers.TabIndex = 22;
       this._comboBoxWidgetsForTagSellers.ValueMember = "userAffiliateWidgetConfigurationId";
       this._comboBoxWidgetsForTagSellers.Visible = false;
-      this._comboBoxWidgetsForTagSellers.SelectedIndexChanged += new System.EventHandler(this.comboBoxWidgetTags_SelectedIndexChanged);
+      this._comboBoxWidgetsForTagSellers.SelectedIndexChanged += new System.EventHandler(this.comboBoxWidgetsForTagSellers_SelectedIndexChanged);
       this._comboBoxWidgetsForTagSellers.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.anyTextBox_KeyPress);
       // 
       // comboBoxWidgets
@@ -1102,8 +1102,8 @@ namespace WeldeMex.AutoMatchTestHarness
       this.Text = "AutoMatch Test Harness";
       this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.AutomatchTestHarness_FormClosing);
       this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.AutomatchTestHarness_FormClosed);
-      this.Load += new System.EventHandler(this.Form1_Load);
-      this.Shown += new System.EventHandler(this.Form1_Shown);
+      this.Load += new System.EventHandler(this.AutomatchTestHarness_Load);
+      this.Shown += new System.EventHandler(this.AutomatchTestHarness_Shown);
       this._groupBoxMatchStats.ResumeLayout(false);
       this._groupBoxMatchStats.PerformLayout();
       this._pnlTotalStats.ResumeLayout(false);
@@ -1196,7 +1196,7 @@ namespace WeldeMex.AutoMatchTestHarness
       Show();
     }
 
-    private void Form1_Load(object sender, EventArgs e)
+    private void AutomatchTestHarness_Load(object sender, EventArgs e)
     {
       int revision = _dbHelper.GetMinimumAutomatchRevision();
       if (currentRevision < revision)
@@ -1215,7 +1215,7 @@ namespace WeldeMex.AutoMatchTestHarness
 
     }
 
-    private void Form1_Shown(object sender, EventArgs e)
+    private void AutomatchTestHarness_Shown(object sender, EventArgs e)
     {
       int waitTime = SafeCast.GetDBValue(ConfigurationManager.AppSettings["AutoStartPollQueueDelaySeconds"], -1);
       bool isAmazonRecheck = SafeCast.GetDBValue(ConfigurationManager.AppSettings["ActivateAmazonRecheck"], false);
@@ -1475,7 +1475,7 @@ namespace WeldeMex.AutoMatchTestHarness
       }
     }
 
-    private void comboBoxWidgetTags_SelectedIndexChanged(object sender, EventArgs e)
+    private void comboBoxWidgetsForTagSellers_SelectedIndexChanged(object sender, EventArgs e)
     {
       if (_comboBoxWidgetsForTagSellers.SelectedValue == null)
       {
