@@ -1934,7 +1934,7 @@ namespace WeldeMex.AutoMatchTestHarness
             {
               var sellerResults = new AutomatchProcessLogger();
               sellerResults.SetBatchId(productSellerPair.BatchId.GetValueOrDefault());
-              ProcessMatchNonRegionalSellers(sellerId, urlHint, clientId, GetCreatedById(sellerId), false, recheckMatches, string.IsNullOrWhiteSpace(urlHint) ? false : true, productSellerPair.BatchId, _bwPollQueue, sellerResults);
+              ProcessMatchNonRegionalSellers(sellerId, urlHint, clientId, GetCreatedById(sellerId), false, recheckMatches, !string.IsNullOrWhiteSpace(urlHint), productSellerPair.BatchId, _bwPollQueue, sellerResults);
 
               if (sellerResults.IsSuccess)
               {
@@ -1947,7 +1947,7 @@ namespace WeldeMex.AutoMatchTestHarness
 
               var regionalSellerResults = new AutomatchProcessLogger();
               regionalSellerResults.SetBatchId(productSellerPair.BatchId.GetValueOrDefault());
-              ProcessMatchRegionalSellers(sellerId, clientId, false, recheckMatches, string.IsNullOrWhiteSpace(urlHint) ? false : true, _bwPollQueue, regionalSellerResults);
+              ProcessMatchRegionalSellers(sellerId, clientId, false, recheckMatches, !string.IsNullOrWhiteSpace(urlHint), _bwPollQueue, regionalSellerResults);
 
               if (regionalSellerResults.IsSuccess)
               {
@@ -2019,8 +2019,6 @@ namespace WeldeMex.AutoMatchTestHarness
           Thread.Sleep(5000);
         }
         sw.Stop();
-        productSellerPair = null;
-        sw = null;
       }
       catch (Exception ex)
       {
@@ -2148,7 +2146,7 @@ namespace WeldeMex.AutoMatchTestHarness
       var sw = Stopwatch.StartNew();
       try
       {
-        int productsToProcess = productsToProcess = MatchFinder.GetAmazonRecheckMatchQueueCount();
+        int productsToProcess = MatchFinder.GetAmazonRecheckMatchQueueCount();
         _currentProductMatchCount = 0;
         _bwAmazonRecheck.ReportProgress(0, new Tuple<int, int>(productsToProcess, 0));
         Tuple<long, int, int> sellerPair;
@@ -2473,7 +2471,7 @@ namespace WeldeMex.AutoMatchTestHarness
         _unprocessedSellers.Clear();
         foreach (DataRowView sellerRow in dvSellerCheck)
         {
-          int sellerId = Convert.ToInt32(((DataRowView)sellerRow)["sellerID"]);
+          int sellerId = Convert.ToInt32(sellerRow["sellerID"]);
           _unprocessedSellers.TryAdd(sellerId, sellerId);
         }
 
@@ -2625,7 +2623,7 @@ namespace WeldeMex.AutoMatchTestHarness
         _unprocessedSellers.Clear();
         foreach (DataRowView sellerRow in dvFilterSellers)
         {
-          int sellerId = Convert.ToInt32(((DataRowView)sellerRow)["sellerID"]);
+          int sellerId = Convert.ToInt32(sellerRow["sellerID"]);
           _unprocessedSellers.TryAdd(sellerId, sellerId);
         }
 
